@@ -1,0 +1,202 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml;
+using System.Xml.XPath;
+using System.Xml.Xsl;
+
+using Telnetix.Lib.Utilities;
+
+namespace Telnetix.Lib.Xml
+{
+    /// <summary />
+    public static class XmlHelper
+    {
+        public static string FixString(string aString)
+        {
+            aString = aString ?? "";
+            aString = aString.Replace("&", "&amp;");
+            aString = aString.Replace("<", "&lt;");
+            aString = aString.Replace(">", "&gt;");
+            // The single quote is not escaped, so the result is safe for text and double-quoted
+            // attributes but not for single-quoted ones.
+            aString = aString.Replace("\"", "&#x22;");
+            return aString;
+        }
+
+        //ensure things entered by people on ipads are still processed well
+        public static string PostTransformFixes(string text)
+        {
+            text = text.Replace("&amp;#233;", "&#233;");
+            return text;
+        }
+
+
+        //The following function replaces typographic quotes, dashes and the ellipsis with plain characters, and encodes characters 128-254 as numeric entities
+        public static string FixCharacters(string text)
+        {
+            //Smart quote, iPad hyphen & funny space, then switch them to the xml valid ones
+            char[] singleQuote = new char[] { '\'', (Char)8216, (Char)8217, (Char)8218, (Char)8219 };
+            char[] doubleQuote = new char[] { '"', (Char)8220, (Char)8221, (Char)8222 };
+            char[] dash = new char[] { '-', (Char)8211, (Char)8212, (Char)8213 };
+            // The ellipsis (8230) is turned into a non-breaking space, which the loop below then
+            // encodes as a numeric entity.
+            char[] space = new char[] { (Char)160, (Char)8230 };
+
+            text = text.Replace(singleQuote[1], singleQuote[0]);
+            text = text.Replace(singleQuote[2], singleQuote[0]);
+            text = text.Replace(singleQuote[3], singleQuote[0]);
+            text = text.Replace(singleQuote[4], singleQuote[0]);
+
+            text = text.Replace(doubleQuote[1], doubleQuote[0]);
+            text = text.Replace(doubleQuote[2], doubleQuote[0]);
+            text = text.Replace(doubleQuote[3], doubleQuote[0]);
+
+            text = text.Replace(dash[1], dash[0]);
+            text = text.Replace(dash[2], dash[0]);
+            text = text.Replace(dash[3], dash[0]);
+
+            text = text.Replace(space[1], space[0]);
+
+            //Next, deal with strict conformance to XML valid text
+            for (byte i = 128; i < (byte)255; i++)
+            {
+                text = text.Replace(Convert.ToString((char)i), "&amp;#" + i.ToString() + ";");
+            }
+            return text;
+        }
+
+        /// <summary>
+        /// Transforms a given XML data using the supplied XSLT file
+        /// </summary>
+        /// <param name="xData"></param>
+        /// <param name="xsltFile"></param>
+        /// <returns></returns>
+        public static string TransformXML(XmlDocument xData, string xsltFile)
+        {
+            Stopwatch s = new Stopwatch();
+            s.Start();
+            string result = string.Empty;
+            try
+            {
+                // The document passed in is reloaded with the fixed characters, so the caller's
+                // XmlDocument is changed.
+                xData.LoadXml(FixCharacters(xData.OuterXml));
+                var xslt = new XslCompiledTransform();
+                xslt.Load(xsltFile);
+                MemoryStream memStreamObj = new MemoryStream();
+                xslt.Transform(xData, null, memStreamObj);
+                // Output is read back as ASCII, so any non-ASCII bytes from the transform become
+                // "?".
+                StreamReader memreaderObj = new StreamReader(memStreamObj, Encoding.ASCII);
+                memreaderObj.BaseStream.Seek(0, SeekOrigin.Begin);
+                result = memreaderObj.ReadToEnd();
+                memreaderObj.Close();
+                memStreamObj.Close();
+                memreaderObj = null;
+                memStreamObj = null;
+                // Strips the XML declaration that the transform emits.
+                result = Regex.Replace(result, @"<\?xml[^>]+>", "");
+                result = PostTransformFixes(result);
+            }
+            catch (System.Text.EncoderFallbackException ex)
+            {
+                string commonName = "XSLT file: " + xsltFile + " The Xml is in debug_TransformXMLException.xml";
+                IOHelper.SaveDebugTextFile("TransformXMLException.xml", xData.OuterXml);
+                Exceptions.Log(ex, commonName);
+                throw;
+            }
+            catch (Exception ex)
+            {
+                IOHelper.SaveDebugTextFile("TransformXMLException.xml", xData.OuterXml);
+                Exceptions.Log(ex, "XSLT file: " + xsltFile + " The Xml is in debug_TransformXMLException.xml");
+                throw;
+            }
+            s.Stop();
+            Logging.WriteToProfile("Lib.XmlHelper", "TransformXML", s.ElapsedMilliseconds, xsltFile);
+            return result;
+        }
+
+
+        public static string TransformXML(string sData, string xslt)
+        {
+            string _sOutput = "";
+
+            // An empty stylesheet returns the input unchanged, without any character fixes.
+            if (xslt == "")
+            {
+                _sOutput = sData;
+                return _sOutput;
+            }
+
+            try
+            {
+                xslt = AddXslHeader(xslt);
+                var stylesheet = new StringReader(xslt);
+                var xPathDoc = new XPathDocument(stylesheet);
+
+                //Load data into xData
+                var xData = new XmlDocument();
+                // Setting the resolver to null stops external DTDs and entities from being
+                // resolved while the data loads.
+                xData.XmlResolver = null;
+                sData = FixCharacters(sData);
+                xData.LoadXml(sData);
+
+                var xslt_transform = new XslCompiledTransform();
+                xslt_transform.Load(xPathDoc, null, null);
+                MemoryStream memStreamObj = new MemoryStream();
+                xslt_transform.Transform(xData, null, memStreamObj);
+
+                StreamReader memreaderObj = new StreamReader(memStreamObj, Encoding.ASCII);
+                memreaderObj.BaseStream.Seek(0, SeekOrigin.Begin);
+                _sOutput = memreaderObj.ReadToEnd();
+                memreaderObj.Close();
+                memStreamObj.Close();
+                memreaderObj = null;
+                memStreamObj = null;
+
+                //remove xml header
+                _sOutput = System.Text.RegularExpressions.Regex.Replace(_sOutput, @"<\?xml[^>]+>", "");
+                _sOutput = PostTransformFixes(_sOutput);
+            }
+            catch (Exception ex)
+            {
+                IOHelper.SaveDebugTextFile("TransformXMLException2.xml", sData);
+                IOHelper.SaveDebugTextFile("TransformXMLException2.xsl", xslt);
+                Exceptions.Log(ex, "The input data is in debug_TransformXMLException2.*");
+                throw;
+            }
+            return _sOutput;
+        }
+
+        public static string AddXslHeader(string xslt)
+        {
+            // Any fragment without "xsl:stylesheet" is wrapped in a version 1.0 stylesheet that
+            // declares the EXSLT date namespace.
+            if (xslt.IndexOf("xsl:stylesheet") == -1)
+            {
+                //Doesn't have a header, so add one
+                System.Text.StringBuilder s = new System.Text.StringBuilder();
+                String header = "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http:";
+                header += "//www.w3.org/1999/XSL/Transform\"";
+                header += " xmlns:date=\"http://exslt.org/dates-and-times\" ";
+                header += " extension-element-prefixes=\"date\" ";
+                header += " >";
+                s.Append("<?xml version=\"1.0\"?>" + Environment.NewLine);
+                s.Append(header + Environment.NewLine);
+                s.Append("<xsl:output/>" + Environment.NewLine);
+                s.Append(xslt);
+                s.Append("</xsl:stylesheet>" + Environment.NewLine);
+                return s.ToString();
+            }
+            else
+            {
+                return xslt;
+            }
+        }
+        public static string DateTimeFormat => "yyyy-MM-ddTHH:mm:ss";
+    }
+}
