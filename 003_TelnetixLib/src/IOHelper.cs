@@ -100,7 +100,7 @@ namespace Telnetix.Lib {
 		}
 
 		public static void SaveDebugTextFile(string fileName, string content) {
-			if (Config.CurrentDebugLevel > DebugLevel.NoDebug) {
+			if (Config.CurrentDebugLevel > Config.DebugLevels.Live) {
 				// The separator is joined by Combine and the name is appended by plain
 				// concatenation, so the file always lands in a "debug" subfolder of the logs
 				// folder.

@@ -4,38 +4,39 @@ using System.Reflection;
 using CommandLine;
 using CommandLine.Text;
 
-using Telnetix.Kotor.Core.Windows;
-
 namespace Telnetix.Kotor.Cli
 {
     class Program
     {
-        private class Options : CommandLineOptionsBase
+        private class Options
         {
             /// <summary>
             /// Import and Sync are separate flags, so both can be given in one run; import then
             /// runs before sync.
             /// </summary>
-            [Option("i", "import", HelpText = "Command - imports all tasks on the current machine. Deletes all existing database entries for the machine first.")]
-            public bool Import = false;
+            [Option('i', "import", HelpText = "Command - imports all tasks on the current machine. Deletes all existing database entries for the machine first.")]
+            public bool Import { get; set; } = false;
 
-            [Option("s", "sync", HelpText = "Command - Applies changes in the database to the local machine")]
-            public bool Sync = false;
+            [Option('s', "sync", HelpText = "Command - Applies changes in the database to the local machine")]
+            public bool Sync { get; set; } = false;
 
-            [Option("w", "whatif", HelpText = "Just show what would happen during sync, without doing it")]
-            public bool WhatIf= false;
+            [Option('w', "whatif", HelpText = "Just show what would happen during sync, without doing it")]
+            public bool WhatIf { get; set; } = false;
 
-            [Option("a", "account", HelpText = "Account name, required for sync.")]
-            public string Account = "";
+            [Option('a', "account", HelpText = "Account name, required for sync.")]
+            public string Account { get; set; } = "";
 
-            [Option("p", "password", HelpText = "Password for the account, required for sync.")]
-            public string Password = "";
+            [Option('p', "password", HelpText = "Password for the account, required for sync.")]
+            public string Password { get; set; } = "";
 
             /// <summary>
             /// Set once help has been built, so a second GetUsage call in the same run returns an
             /// empty string.
             /// </summary>
             public bool HelpWasDisplayed { get; private set; }
+
+            [ParserState]
+            public IParserState LastParserState { get; set; }
 
             [HelpOption(HelpText = "Display this help screen.")]
             public string GetUsage()
@@ -51,6 +52,7 @@ namespace Telnetix.Kotor.Cli
                     help.AddPreOptionsLine("A part of " + amf.Product);
                     help.AddPreOptionsLine(amf.Copyright);
                     help.AddPreOptionsLine("");
+                    HandleParsingErrorsInHelp(help);
                     // Adds a blank line after each option so the descriptions read as separate
                     // entries.
                     help.AdditionalNewLineAfterOption = true;
@@ -68,7 +70,7 @@ namespace Telnetix.Kotor.Cli
             private void HandleParsingErrorsInHelp(HelpText help)
             {
                 // The text is empty when parsing found no errors, and then nothing is added.
-                string errors = help.RenderParsingErrorsText(this);
+                string errors = help.RenderParsingErrorsText(this, 0);
                 if (!string.IsNullOrEmpty(errors))
                 {
                     help.AddPreOptionsLine(Environment.NewLine + "ERROR: " + errors + Environment.NewLine);
@@ -157,9 +159,9 @@ namespace Telnetix.Kotor.Cli
                 var options = new Options();
                 // Parser messages go to the error stream, which keeps them apart from the task
                 // logs written to standard output.
-                var settings=new CommandLineParserSettings(Console.Error);
+                var settings=new ParserSettings(Console.Error);
 
-                var commandLineParser = new CommandLine.CommandLineParser(settings);
+                var commandLineParser = new CommandLine.Parser(settings);
                 // The parse result is not checked; commands run on whatever flags were set, and
                 // with none set the help is printed.
                 var success = commandLineParser.ParseArguments(args, options);

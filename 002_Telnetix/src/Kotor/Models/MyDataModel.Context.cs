@@ -3,8 +3,8 @@
  * named connection string, a given connection string or an existing EntityConnection, and all of
  * them turn on lazy loading.
  */
-using System.Data.Objects;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.EntityClient;
 namespace Telnetix.Kotor.Models
 {
     public partial class KotorEntities : ObjectContext

@@ -7,9 +7,9 @@
  * and Creator reads Crud, Path, Name, Xml and the credentials to act on them.
  */
 using System;
-using System.Data.EntityClient;
-using System.Data.Objects;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.EntityClient;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.Objects.DataClasses;
 using System.Runtime.Serialization;
 namespace Telnetix.Kotor.Models {
     [EdmEntityTypeAttribute(NamespaceName="Telnetix.Kotor.Models", Name="ScheduledTask")]
