@@ -28,7 +28,7 @@ namespace Telnetix.Kotor {
         public static bool IsAdmin { get { WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent()); return pricipal.IsInRole(WindowsBuiltInRole.Administrator); } }
         public static DataTable Hosts() {
             var context = GetContext();
-            var query = context.ScheduledTasks.OrderBy(a => a.MachineName).Select(a => new { Host = a.MachineName }).Distinct();
+            var query = context.ScheduledTasks.Select(a => new { Host = a.MachineName }).Distinct().OrderBy(a => a.Host);
             var dt = query.ToDataTable();
             var newRow = dt.NewRow();
             newRow[0] = AllHostsToken;
