@@ -41,11 +41,10 @@ namespace Telnetix.Lib
 				result = LogToFile(data, fileName);
 			}
 
-			// This assigns rather than appends, so a file failure recorded above is overwritten by
-			// the database result.
+			// Appends, so a file failure recorded above is kept beside the database result.
 			if ((targets & (int) LogTargets.Database) > 0)
 			{
-				result = LogToDatabase(data, fileName);
+				result += LogToDatabase(data, fileName);
 			}
 
 			if ((targets & (int) LogTargets.Email) > 0)
