@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+using System.Net.Configuration;
 using System.Net.Mail;
 
 namespace Telnetix.Lib
@@ -45,6 +47,10 @@ namespace Telnetix.Lib
                 _message.IsBodyHtml = UseHtml;
                 using (SmtpClient client = new SmtpClient())
                 {
+                    // Mono's SmtpClient reads only the network settings of the configuration.
+                    SmtpSection settings = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+                    client.DeliveryMethod = settings.DeliveryMethod;
+                    client.PickupDirectoryLocation = settings.SpecifiedPickupDirectory.PickupDirectoryLocation;
                     client.Send(_message);
                 }
                 Result = "";
