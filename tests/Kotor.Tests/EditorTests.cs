@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Linq;
 using Telnetix.Kotor;
@@ -40,6 +41,27 @@ namespace Kotor.Tests
             Assert.False(Helpers.UpdateTaskDef(id, 1, "Copy", @"\Backup\"));
             Assert.True(Helpers.UpdateTaskDef(id + 1, 1, "Copy", @"\Backup"));
             Assert.Equal("Full 0", Fixture.Sql("SELECT group_concat(Name || ' ' || Crud) FROM ScheduledTasks"));
+        }
+
+        [Fact]
+        public void AServerConnectionStringLoadsTheModelAndFailsOnlyAtConnecting()
+        {
+            string result = Fixture.WithConfiguration(
+                c => c.Element("connectionStrings").Element("add").SetAttributeValue("connectionString", "Data Source=localhost;Initial Catalog=Kotor;Connect Timeout=1"),
+                null, () =>
+                {
+                    try
+                    {
+                        Helpers.LoadTasks(Helpers.AllHostsToken, false);
+                        Fixture.Result("connected");
+                    }
+                    catch (Exception e)
+                    {
+                        Fixture.Result(e.GetType().Name + " " + e.InnerException.GetType().Name);
+                    }
+                });
+
+            Assert.Equal("EntityException SqlException", result);
         }
     }
 }
