@@ -6,6 +6,7 @@
  * "\Foo\Bar" a subfolder. It never runs a task. Only the members that Importer and Creator call are here.
  */
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -128,14 +129,14 @@ namespace Microsoft.Win32.TaskScheduler
 
     public class TaskFolderCollection : ReadOnlyCollection<TaskFolder>
     {
-        internal TaskFolderCollection(System.Collections.Generic.IEnumerable<TaskFolder> folders) : base(folders.ToList())
+        internal TaskFolderCollection(IEnumerable<TaskFolder> folders) : base(folders.ToList())
         {
         }
     }
 
     public class TaskCollection : ReadOnlyCollection<Task>
     {
-        internal TaskCollection(System.Collections.Generic.IEnumerable<Task> tasks) : base(tasks.ToList())
+        internal TaskCollection(IEnumerable<Task> tasks) : base(tasks.ToList())
         {
         }
     }
