@@ -79,7 +79,7 @@ namespace Kotor.Tests
 
             Assert.Equal(@"imported 1 tasks from \" + Environment.NewLine + @"imported 1 tasks from \Backup" + Environment.NewLine
                 + @"imported 1 tasks from \Backup\Other" + Environment.NewLine, importer.Log);
-            Assert.Equal(@"AtRoot \ 1;Full \Backup 1;Deep \Backup\Other 1", ((string)Fixture.Sql("SELECT group_concat(Name || ' ' || Path || ' ' || IsActive, ';') FROM ScheduledTasks")));
+            Assert.Equal(@"AtRoot \ 1;Full \Backup 1;Deep \Backup\Other 1", (string)Fixture.Sql("SELECT group_concat(Name || ' ' || Path || ' ' || IsActive, ';') FROM ScheduledTasks"));
         }
 
         [Fact]
