@@ -108,6 +108,7 @@ namespace Kotor.Tests
             Fixture.NewDatabase();
             Fixture.AddTask(root, @"\Backup\Full");
             string before = File.ReadAllText(Path.Combine(root, "Backup/Full"));
+            int blocked = Fixture.AddRow(Machine, @"\Backup\Full\Sub", "Copy", 1, before);
             int exists = Fixture.AddRow(Machine, @"\Backup", "Full", 1, "<Task />");
             int missing = Fixture.AddRow(Machine, @"\Backup", "Missing", 8);
             Creator creator = new Creator { User = "user", Password = "secret" };
@@ -117,8 +118,24 @@ namespace Kotor.Tests
             Assert.Contains(@"Task already exists: \Backup\Full", creator.Log);
             Assert.Contains(@"Task not found: \Backup\Missing", creator.Log);
             Assert.Equal(before, File.ReadAllText(Path.Combine(root, "Backup/Full")));
+            Assert.Equal(1, Crud(blocked));
             Assert.Equal(1, Crud(exists));
             Assert.Equal(8, Crud(missing));
+
+            // Replacing with the imported rows' empty saved password keeps the existing task.
+            creator = new Creator { ReplaceExistingTasks = true, UseSavedCredentials = true };
+            creator.Sync();
+
+            Assert.Contains(@"Credentials not given for task: \Backup\Full", creator.Log);
+            Assert.Equal(before, File.ReadAllText(Path.Combine(root, "Backup/Full")));
+            Assert.Equal(1, Crud(exists));
+
+            creator = new Creator { ReplaceExistingTasks = true, User = "user", Password = "secret" };
+            creator.Sync();
+
+            Assert.Contains(@"Task updated: \Backup\Full", creator.Log);
+            Assert.NotEqual(before, File.ReadAllText(Path.Combine(root, "Backup/Full")));
+            Assert.Equal(0, Crud(exists));
         }
     }
 }

@@ -162,21 +162,26 @@ namespace Telnetix.Kotor
             using (TaskService ts = new TaskService())
             {
                 TaskFolder tf = null;
+                // The outer catch also takes a failure to create the missing folder, so it is
+                // logged and the remaining rows are still processed.
                 try
                 {
-                    tf = ts.GetFolder(task.Path);
-                }
-                catch (System.IO.FileNotFoundException)
-                {
-                    _log.AppendLine("created folder: " + task.Path);
-                    ts.RootFolder.CreateFolder(task.Path);
-                    tf = ts.GetFolder(task.Path);
-                }
-                catch (System.IO.DirectoryNotFoundException)
-                {
-                    _log.AppendLine("created folder: " + task.Path);
-                    ts.RootFolder.CreateFolder(task.Path);
-                    tf = ts.GetFolder(task.Path);
+                    try
+                    {
+                        tf = ts.GetFolder(task.Path);
+                    }
+                    catch (System.IO.FileNotFoundException)
+                    {
+                        _log.AppendLine("created folder: " + task.Path);
+                        ts.RootFolder.CreateFolder(task.Path);
+                        tf = ts.GetFolder(task.Path);
+                    }
+                    catch (System.IO.DirectoryNotFoundException)
+                    {
+                        _log.AppendLine("created folder: " + task.Path);
+                        ts.RootFolder.CreateFolder(task.Path);
+                        tf = ts.GetFolder(task.Path);
+                    }
                 }
                 catch (Exception excp)
                 {
@@ -197,14 +202,12 @@ namespace Telnetix.Kotor
                     TaskCollection tc = tf.GetTasks(tcQay);
                     if (tc.Count > 0)
                     {
-                        // With replacing on, the old task is deleted first so that the
-                        // TaskCreation.Create registration below does not meet an existing task.
-                        // Under WhatIf the old task is left in place and only the log label
-                        // changes.
+                        // With replacing on, the old task is deleted just before registering
+                        // below, so that TaskCreation.Create does not meet an existing task and a
+                        // request without credentials keeps it. Under WhatIf the old task is left
+                        // in place and only the log label changes.
                         if (ReplaceExistingTasks)
                         {
-                            if (!WhatIf)
-                                tf.DeleteTask(task.Name);
                             taskresult = "Task updated: ";
                         }
                         else
@@ -238,6 +241,8 @@ namespace Telnetix.Kotor
                     {
                         if (!WhatIf)
                         {
+                            if (tc.Count > 0)
+                                tf.DeleteTask(task.Name);
                             // Registers with TaskLogonType.Password, so the task runs as
                             // executingUser with the given password.
                             tf.RegisterTask(task.Name, task.Xml, TaskCreation.Create,
