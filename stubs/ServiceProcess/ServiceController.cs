@@ -9,7 +9,7 @@ namespace System.ServiceProcess
 {
     public enum ServiceControllerStatus { Stopped = 1, Running = 4 }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private readonly string _name;
 
@@ -25,6 +25,10 @@ namespace System.ServiceProcess
                 bool running = _name == "Schedule" && Directory.Exists(Environment.GetEnvironmentVariable("TASKSCHEDULER_ROOT"));
                 return running ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
             }
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

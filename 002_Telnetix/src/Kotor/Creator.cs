@@ -79,20 +79,22 @@ namespace Telnetix.Kotor
         /// <summary>Synchronizes this instance to scheduler.</summary>
         public void Sync()
         {
-            var c = Helpers.GetContext();
-            // The query is deferred, so each Count() and the foreach below run it against the
-            // database again. Rows are not filtered by machine name.
-            var q = from t in c.ScheduledTasks where t.Crud > 0 select t;
-            if (q.Count() == 0)
-                _log.AppendLine("No tasks with an operation request found.");
-            else if (q.Count() == 1) _log.AppendLine("One task with an operation request:");
-            else _log.AppendLine(q.Count() + " tasks with an operation request found:");
-            foreach (var task in q)
+            using (var c = Helpers.GetContext())
             {
-                // Crud 1 means create and 8 means delete; any other positive value is counted in
-                // the log line above but gets no action and stays pending.
-                if (task.Crud == 1) CreateOneTask(task, task.OurId);
-                if (task.Crud == 8) DeleteOneTask(task, task.OurId);
+                // The query is deferred, so each Count() and the foreach below run it against the
+                // database again. Rows are not filtered by machine name.
+                var q = from t in c.ScheduledTasks where t.Crud > 0 select t;
+                if (q.Count() == 0)
+                    _log.AppendLine("No tasks with an operation request found.");
+                else if (q.Count() == 1) _log.AppendLine("One task with an operation request:");
+                else _log.AppendLine(q.Count() + " tasks with an operation request found:");
+                foreach (var task in q)
+                {
+                    // Crud 1 means create and 8 means delete; any other positive value is counted in
+                    // the log line above but gets no action and stays pending.
+                    if (task.Crud == 1) CreateOneTask(task, task.OurId);
+                    if (task.Crud == 8) DeleteOneTask(task, task.OurId);
+                }
             }
         }
 
@@ -145,11 +147,13 @@ namespace Telnetix.Kotor
         /// </summary>
         void ResetCrud(int id)
         {
-            KotorEntities c = Helpers.GetContext();
-            var st=c.ScheduledTasks.FirstOrDefault(p=>p.OurId==id);
-            // reset crud
-            st.Crud = 0;
-            c.SaveChanges();
+            using (KotorEntities c = Helpers.GetContext())
+            {
+                var st=c.ScheduledTasks.FirstOrDefault(p=>p.OurId==id);
+                // reset crud
+                st.Crud = 0;
+                c.SaveChanges();
+            }
         }
 
         /// <summary>

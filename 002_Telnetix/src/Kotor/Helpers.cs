@@ -27,41 +27,42 @@ namespace Telnetix.Kotor {
         public static DateTime FirstSupportedDate { get { return new DateTime(1993, 1, 1); } }
         public static bool IsAdmin { get { WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent()); return pricipal.IsInRole(WindowsBuiltInRole.Administrator); } }
         public static DataTable Hosts() {
-            var context = GetContext();
-            var query = context.ScheduledTasks.Select(a => new { Host = a.MachineName }).Distinct().OrderBy(a => a.Host);
-            var dt = query.ToDataTable();
-            var newRow = dt.NewRow();
-            newRow[0] = AllHostsToken;
-            // The token row goes in at index 0 so it stays first, ahead of the sorted hosts.
-            dt.Rows.InsertAt(newRow, 0);
-            return dt;
+            using (var context = GetContext()) {
+                var query = context.ScheduledTasks.Select(a => new { Host = a.MachineName }).Distinct().OrderBy(a => a.Host);
+                var dt = query.ToDataTable();
+                var newRow = dt.NewRow();
+                newRow[0] = AllHostsToken;
+                // The token row goes in at index 0 so it stays first, ahead of the sorted hosts.
+                dt.Rows.InsertAt(newRow, 0);
+                return dt;
+            }
         }
         public static DataTable LoadTasks(string host, bool crudOnly) {
-            var context = GetContext();
+            using (var context = GetContext()) {
+                var query = context.ScheduledTasks.Select(a => new {
+                    CrudOperation = a.Crud,
+                    Name = a.Name,
+                    Path = a.Path,
+                    IsActive = a.IsActive,
+                    Result = a.LastTaskResult,
+                    FirstCommand = a.ExecCommand + " " + a.ExecArgument,
+                    User = a.ExecutingUser,
+                    Machine = a.MachineName,
+                    Id = a.OurId,
+                });
 
-            var query = context.ScheduledTasks.Select(a => new {
-                CrudOperation = a.Crud,
-                Name = a.Name,
-                Path = a.Path,
-                IsActive = a.IsActive,
-                Result = a.LastTaskResult,
-                FirstCommand = a.ExecCommand + " " + a.ExecArgument,
-                User = a.ExecutingUser,
-                Machine = a.MachineName,
-                Id = a.OurId,
-            });
+                // The leading space in the token keeps it apart from real host names, and it sorts
+                // first when compared as text.
+                if (host != AllHostsToken)
+                    query = query.Where(p => p.Machine == host);
 
-            // The leading space in the token keeps it apart from real host names, and it sorts
-            // first when compared as text.
-            if (host != AllHostsToken)
-                query = query.Where(p => p.Machine == host);
+                // Any nonzero Crud value counts as a pending edit, so combined flags such as 9 are
+                // included too.
+                if(crudOnly)
+                    query = query.Where(p => p.CrudOperation > 0);
 
-            // Any nonzero Crud value counts as a pending edit, so combined flags such as 9 are
-            // included too.
-            if(crudOnly)
-                query = query.Where(p => p.CrudOperation > 0);
-
-            return query.ToDataTable();
+                return query.ToDataTable();
+            }
         }
         /// <summary>
         /// Returns false only when validation fails; an id with no matching task still returns true
@@ -75,15 +76,16 @@ namespace Telnetix.Kotor {
             // "\" and "Folder\" fail.
             if (!(path.StartsWith("\\"))) return false;
             if (path.EndsWith("\\")) return false;
-            var context = GetContext();
-            var task = context.ScheduledTasks.Where(p => p.OurId == id).FirstOrDefault();
-            if (task != null) {
-                task.Crud = crud;
-                task.Name = name;
-                task.Path = path;
-                context.SaveChanges();
+            using (var context = GetContext()) {
+                var task = context.ScheduledTasks.Where(p => p.OurId == id).FirstOrDefault();
+                if (task != null) {
+                    task.Crud = crud;
+                    task.Name = name;
+                    task.Path = path;
+                    context.SaveChanges();
+                }
+                return true;
             }
-            return true;
         }
         internal static KotorEntities GetContext() {
             return new KotorEntities(GetEntityConnectionString());
@@ -117,10 +119,11 @@ namespace Telnetix.Kotor {
         }
         public static bool IsServiceRunning {
             get {
-                ServiceController serviceController = new ServiceController("Schedule");
-                // Any state besides Running, including StartPending or Paused, counts as not
-                // running.
-                return (serviceController.Status == ServiceControllerStatus.Running) ? true : false;
+                using (ServiceController serviceController = new ServiceController("Schedule")) {
+                    // Any state besides Running, including StartPending or Paused, counts as not
+                    // running.
+                    return (serviceController.Status == ServiceControllerStatus.Running) ? true : false;
+                }
             }
         }
     }

@@ -124,13 +124,15 @@ namespace Telnetix.Kotor
         /// </summary>
         void DeleteTasks(string machineName)
         {
-            var c = Helpers.GetContext();
-            var q = from t in c.ScheduledTasks where t.MachineName == machineName select t;
-            foreach (var task in q)
+            using (var c = Helpers.GetContext())
             {
-                c.DeleteObject(task);
+                var q = from t in c.ScheduledTasks where t.MachineName == machineName select t;
+                foreach (var task in q)
+                {
+                    c.DeleteObject(task);
+                }
+                c.SaveChanges();
             }
-            c.SaveChanges();
 
         }
 
@@ -141,49 +143,51 @@ namespace Telnetix.Kotor
         /// </summary>
         int ImportTasksInFolder(TaskFolder folder, string path)
         {
-            var c = Helpers.GetContext();
-            int i = 0;
-            foreach (Task task in folder.Tasks)
+            using (var c = Helpers.GetContext())
             {
-                ScheduledTask dt = new ScheduledTask();
-                dt.MachineName = RuntimeEnvironment.ServerName;
-                dt.Name = task.Name;
-                // Only the Disabled state counts as inactive; any other state is stored as active.
-                if (task.State == TaskState.Disabled)
+                int i = 0;
+                foreach (Task task in folder.Tasks)
                 {
-                    dt.IsActive = false;
-                }
-                else
-                {
-                    dt.IsActive = true;
-                }
-                dt.Path = path;
-                // dates before the first supported date are stored as the first supported date
-                if (task.LastRunTime < Helpers.FirstSupportedDate)
-                {
-                    dt.LastRunTime = Helpers.FirstSupportedDate;
-                }
-                else
-                {
-                    dt.LastRunTime = task.LastRunTime;
-                }
-                dt.LastTaskResult = task.LastTaskResult;
+                    ScheduledTask dt = new ScheduledTask();
+                    dt.MachineName = RuntimeEnvironment.ServerName;
+                    dt.Name = task.Name;
+                    // Only the Disabled state counts as inactive; any other state is stored as active.
+                    if (task.State == TaskState.Disabled)
+                    {
+                        dt.IsActive = false;
+                    }
+                    else
+                    {
+                        dt.IsActive = true;
+                    }
+                    dt.Path = path;
+                    // dates before the first supported date are stored as the first supported date
+                    if (task.LastRunTime < Helpers.FirstSupportedDate)
+                    {
+                        dt.LastRunTime = Helpers.FirstSupportedDate;
+                    }
+                    else
+                    {
+                        dt.LastRunTime = task.LastRunTime;
+                    }
+                    dt.LastTaskResult = task.LastTaskResult;
 
-                dt.Xml = task.Xml;
-                // Values missing from the XML come back as empty strings, which the non-nullable
-                // string properties accept where null would be rejected.
-                dt.ExecutingUser = GetExecutingUser(dt.Xml);
-                dt.ExecCommand = GetNodeValue(dt.Xml, "Command");
-                dt.ExecArgument = GetNodeValue(dt.Xml, "Arguments");
-                dt.Password = "";
-                dt.Crud = 0;
-                // save Data
-                c.ScheduledTasks.AddObject(dt);
-                c.SaveChanges();
-                // counter
-                i++;
+                    dt.Xml = task.Xml;
+                    // Values missing from the XML come back as empty strings, which the non-nullable
+                    // string properties accept where null would be rejected.
+                    dt.ExecutingUser = GetExecutingUser(dt.Xml);
+                    dt.ExecCommand = GetNodeValue(dt.Xml, "Command");
+                    dt.ExecArgument = GetNodeValue(dt.Xml, "Arguments");
+                    dt.Password = "";
+                    dt.Crud = 0;
+                    // save Data
+                    c.ScheduledTasks.AddObject(dt);
+                    c.SaveChanges();
+                    // counter
+                    i++;
+                }
+                return i;
             }
-            return i;
         }
 
 
