@@ -310,8 +310,10 @@ namespace Telnetix.Lib
             {
                 try
                 {
-                    System.Diagnostics.EventLog l = new System.Diagnostics.EventLog("Application", ".", Config.EventLogSourceName);
-                    l.WriteEntry(data, type, id);
+                    using (System.Diagnostics.EventLog l = new System.Diagnostics.EventLog("Application", ".", Config.EventLogSourceName))
+                    {
+                        l.WriteEntry(data, type, id);
+                    }
                 }
                 catch
                 {

@@ -75,11 +75,11 @@ namespace Telnetix.Lib {
 			try {
 				// CreateText overwrites any existing file, and the folder must already exist;
 				// VerifyPath is the way to create it first.
-				var sw = System.IO.File.CreateText(fileName);
-				sw.Write(text);
-				sw.Flush();
-				sw.Close();
-				sw = null;
+				using (var sw = System.IO.File.CreateText(fileName)) {
+					sw.Write(text);
+					sw.Flush();
+					sw.Close();
+				}
 			} catch (Exception e) {
 				Exceptions.Log(e, fileName);
 				throw;
@@ -145,16 +145,16 @@ namespace Telnetix.Lib {
 					}
 					// At most four missing ancestors are checked above the target folder; the
 					// creates run deepest first, and CreateDirectory builds any missing parents
-					// along the way.
-					if (System.IO.Directory.Exists(p) == false) {
+					// along the way. The empty parent of a relative path counts as existing.
+					if (!String.IsNullOrEmpty(p) && System.IO.Directory.Exists(p) == false) {
 						pm1 = System.IO.Path.GetDirectoryName(p);
-						if (System.IO.Directory.Exists(pm1) == false) {
+						if (!String.IsNullOrEmpty(pm1) && System.IO.Directory.Exists(pm1) == false) {
 							pm2 = System.IO.Path.GetDirectoryName(pm1);
-							if (System.IO.Directory.Exists(pm2) == false) {
+							if (!String.IsNullOrEmpty(pm2) && System.IO.Directory.Exists(pm2) == false) {
 								pm3 = System.IO.Path.GetDirectoryName(pm2);
-								if (System.IO.Directory.Exists(pm3) == false) {
+								if (!String.IsNullOrEmpty(pm3) && System.IO.Directory.Exists(pm3) == false) {
 									pm4 = System.IO.Path.GetDirectoryName(pm3);
-									if (System.IO.Directory.Exists(pm4) == false) {
+									if (!String.IsNullOrEmpty(pm4) && System.IO.Directory.Exists(pm4) == false) {
 										System.IO.Directory.CreateDirectory(p);
 										System.IO.Directory.CreateDirectory(pm1);
 										System.IO.Directory.CreateDirectory(pm2);
@@ -251,13 +251,16 @@ namespace Telnetix.Lib {
 
 				if (path.StartsWith(@"..\")) {
 					string p1 = System.IO.Directory.GetParent(System.IO.Directory.GetParent(basePath).FullName).FullName;
-					// Every ".." in the path is removed, not just the leading one, and a single
-					// level up from the base is what results.
-					rp = p1 + System.IO.Path.DirectorySeparatorChar + rp.Replace(@"..", "");
+					// Each further leading "..\" goes one more level up; only the leading ".." are
+					// removed, so a name holding ".." stays whole.
+					for (; rp.StartsWith(@"..\..\"); rp = rp.Substring(3))
+						p1 = System.IO.Directory.GetParent(p1).FullName;
+					rp = p1 + System.IO.Path.DirectorySeparatorChar + rp.Substring(2);
 				}
 
-				// The double separators left by the joins above collapse to one here.
-				rp = rp.Replace(@"\\", @"\");
+				// The double separators left by the joins above collapse to one here; a leading
+				// double backslash, a network share's, is kept.
+				rp = System.Text.RegularExpressions.Regex.Replace(rp, @"(?<!^)\\\\", @"\");
 				//just in case lets fix double \
 			} catch (Exception e) {
 				// This assignment has no effect on what the caller sees, because the original
@@ -311,24 +314,23 @@ namespace Telnetix.Lib {
 				if (System.IO.Directory.Exists(LogPath)) {
 					try {
 						string fileName = LogPath + name + System.DateTime.Now.ToString("yyyy-MM-dd") + ".xml";
-						System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
-						System.IO.StreamWriter sw = new System.IO.StreamWriter(fs);
-						// A new file gets the declaration and an opening root tag; the closing tag
-						// written below keeps the file well-formed after every write.
-						if (sw.BaseStream.Length == 0) {
-							sw.Write("<?xml version=\"1.0\" ?>" + System.Environment.NewLine + "<" + rootTag + " version=\"" + version + "\" >" + System.Environment.NewLine);
-						} else {
-							// Stepping back over "</root>" plus the line break lets each new entry
-							// overwrite the closing tag and then append it again; this depends on
-							// the file ending with exactly that tag and a two-character CRLF.
-							sw.BaseStream.Seek(-(rootTag.Length + 3), System.IO.SeekOrigin.End);
+						using (System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite))
+						using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fs)) {
+							// A new file gets the declaration and an opening root tag; the closing tag
+							// written below keeps the file well-formed after every write.
+							if (sw.BaseStream.Length == 0) {
+								sw.Write("<?xml version=\"1.0\" ?>" + System.Environment.NewLine + "<" + rootTag + " version=\"" + version + "\" >" + System.Environment.NewLine);
+							} else {
+								// Stepping back over "</root>" lets each new entry overwrite the closing
+								// tag and then append it again; this depends on the file ending with
+								// exactly that tag.
+								sw.BaseStream.Seek(-(rootTag.Length + 3), System.IO.SeekOrigin.End);
+							}
+							sw.Write(xml + "</" + rootTag + ">");
+							sw.Flush();
+							sw.Close();
+							fs.Close();
 						}
-						sw.Write(xml + "</" + rootTag + ">");
-						sw.Flush();
-						sw.Close();
-						fs.Close();
-						sw = null;
-						fs = null;
 					} catch (System.IO.IOException) {
 						//this is most likely a file in use exception so we will write to a temp file instead
 						WriteTextLogFile(name, xml);
@@ -397,9 +399,9 @@ namespace Telnetix.Lib {
 			// The separator strings are regex patterns, so a backslash has to be written as "\\"
 			// to match a single one.
 			path = System.Text.RegularExpressions.Regex.Replace(path, searchString1, replaceString);
-			// Only repeated separators are collapsed; ".." segments are left unresolved despite
-			// the summary.
-			path = System.Text.RegularExpressions.Regex.Replace(path, searchString2 + @"{2,}", replaceString);
+			// Only repeated separators are collapsed, except a leading pair such as a network share's;
+			// ".." segments are left unresolved despite the summary.
+			path = System.Text.RegularExpressions.Regex.Replace(path, @"(?<!^)" + searchString2 + @"{2,}", replaceString);
 			return path;
 		}
 	}

@@ -35,7 +35,7 @@ namespace Telnetix.Lib {
 
         public static Dictionary<string, string> ExtractHeaders(string allHeaders) {
             var dict = new Dictionary<string, string>();
-            var parts = Regex.Split(allHeaders, "\\n");
+            var parts = Regex.Split(allHeaders, "\\r?\\n");
             var i = 1;
             foreach (var p in parts) {
                 var s = Regex.Split(p, ": ");

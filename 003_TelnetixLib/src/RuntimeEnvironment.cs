@@ -22,9 +22,9 @@ namespace Telnetix.Lib {
 		public static string AssemblyLocation {
 			get {
 				System.Reflection.Assembly assy = System.Reflection.Assembly.GetExecutingAssembly();
-				string filepath = assy.EscapedCodeBase;
-				// EscapedCodeBase keeps URI escaping, so a space stays "%20" here, and forward
+				// The URI escaping of EscapedCodeBase is undone, so a space is a space again; forward
 				// slashes remain.
+				string filepath = Uri.UnescapeDataString(assy.EscapedCodeBase);
 				filepath = filepath.Replace("file:///", "");
 				return filepath;
 			}
@@ -33,7 +33,7 @@ namespace Telnetix.Lib {
 		public static string AssemblyDirectory {
 			get {
 				System.Reflection.Assembly assy = System.Reflection.Assembly.GetExecutingAssembly();
-				// CodeBase is unescaped, unlike AssemblyLocation, and GetDirectoryName also turns
+				// CodeBase is unescaped, as AssemblyLocation is, and GetDirectoryName also turns
 				// the forward slashes into backslashes.
 				string filepath = assy.CodeBase;
 				filepath = filepath.Replace("file:///", "");

@@ -38,10 +38,8 @@ namespace Telnetix.Lib
 		/// </summary>
         public static string RemoveTrailingCharacters(string input, string character)
 		{
-            // The argument goes into a regex pattern unescaped, so characters such as "." or "|"
-            // act as regex operators, and a string of more than one character has only its last
-            // character repeated by the "+".
-            return Regex.Replace(input, character + "+$", "");
+            // The argument is escaped and repeated as a whole, so "." or "|" match only themselves.
+            return Regex.Replace(input, "(?:" + Regex.Escape(character) + ")+$", "");
 		}
 		
 		/// <summary>

@@ -30,6 +30,8 @@ namespace Kotor.Tests
             Assert.Equal("/srv/app/logs", IOHelper.ExpandPath(@"~\logs", "/srv/app/"));
             Assert.Equal("/var/log/", IOHelper.ExpandPath("/var/log/", "/srv/app/"));
             Assert.Equal("/srv" + Path.DirectorySeparatorChar + @"\logs", IOHelper.ExpandPath(@"..\logs", "/srv/app/"));
+            Assert.Equal("/srv" + Path.DirectorySeparatorChar + @"\logs..old", IOHelper.ExpandPath(@"..\..\logs..old", "/srv/app/bin/"));
+            Assert.Equal(@"\\server\app\logs", IOHelper.ExpandPath(@"~\logs", @"\\server\app\"));
             Assert.Throws<IOException>(() => IOHelper.ExpandPath("logs", "~/app"));
             Assert.Throws<IOException>(() => IOHelper.ExpandPath(@"~\logs", ""));
         }
@@ -38,6 +40,7 @@ namespace Kotor.Tests
         public void PathHelpersFollowTheirSeparatorRules()
         {
             Assert.Equal(@"a\b\c", IOHelper.FixPath(@"a//b\\\c"));
+            Assert.Equal(@"\\server\share\c", IOHelper.FixPath(@"\\server\share//c"));
             Assert.Equal("a/b/c", IOHelper.FixPath(@"a\\b//c", "/"));
             Assert.Equal("/srv/app/logs", IOHelper.Combine("/srv/app", @"\logs"));
             Assert.Equal("/srv/app/logs", IOHelper.Combine("/srv/app", @"C:\logs"));
@@ -57,9 +60,20 @@ namespace Kotor.Tests
             IOHelper.SaveTextFile(file, "first");
             IOHelper.SaveTextFile(file, "second");
             IOHelper.VerifyPath(folder + "/e/2024");
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                IOHelper.VerifyPath("f/g/notes.txt");
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
 
             Assert.Equal("second", IOHelper.LoadTextFromFile(file));
             Assert.True(Directory.Exists(folder + "/e/2024"));
+            Assert.True(Directory.Exists(folder + "/f/g"));
             Assert.Throws<FileNotFoundException>(() => IOHelper.LoadTextFromFile(folder + "/missing.txt"));
         }
 
@@ -103,9 +117,9 @@ namespace Kotor.Tests
             string stylesheet = Path.Combine(Fixture.NewFolder(), "list.xsl");
             File.WriteAllText(stylesheet, XmlHelper.AddXslHeader("<xsl:template match='/'><ul><xsl:for-each select='tasks/task'><li><xsl:value-of select='.' /></li></xsl:for-each></ul></xsl:template>"));
             XmlDocument tasks = new XmlDocument();
-            tasks.LoadXml("<tasks><task>Backup</task><task>Caf\u00e9</task></tasks>");
+            tasks.LoadXml("<tasks><task>Backup</task><task>Caf\u00e9</task><task>Gr\u00fcn</task></tasks>");
 
-            Assert.Equal("<ul><li>Backup</li><li>Caf&#233;</li></ul>", XmlHelper.TransformXML(tasks, stylesheet));
+            Assert.Equal("<ul><li>Backup</li><li>Caf&#233;</li><li>Gr&#252;n</li></ul>", XmlHelper.TransformXML(tasks, stylesheet));
             Assert.Equal("<p>Backup</p>", XmlHelper.TransformXML("<tasks><task>Backup</task></tasks>", "<xsl:template match='/'><p><xsl:value-of select='tasks/task' /></p></xsl:template>"));
             Assert.Equal("<tasks />", XmlHelper.TransformXML("<tasks />", ""));
             Assert.Equal("<xsl:stylesheet />", XmlHelper.AddXslHeader("<xsl:stylesheet />"));
@@ -131,6 +145,7 @@ namespace Kotor.Tests
 
             Assert.Equal(new[] { "Received=a", "Received_2=b", "Subject=Re: x", "Received_5=c" },
                 MailHelper.ExtractHeaders("Received: a\nReceived: b\nSubject: Re: x\n folded\nReceived: c").Select(h => h.Key + "=" + h.Value));
+            Assert.Equal(new[] { "Subject=x", "To=y" }, MailHelper.ExtractHeaders("Subject: x\r\nTo: y\r\n").Select(h => h.Key + "=" + h.Value));
         }
 
         [Fact]
@@ -140,6 +155,7 @@ namespace Kotor.Tests
             Assert.Equal(7, UserInput.ToInt32("twelve", 7));
             Assert.Equal(0, UserInput.ToInt32(null));
             Assert.Equal("/this/folder", UserInput.RemoveTrailingCharacters("/this/folder///", "/"));
+            Assert.Equal("end", UserInput.RemoveTrailingCharacters("end..", "."));
             Assert.Equal("a,b", UserInput.RemoveLastCharacter("a,b,", ","));
             Assert.Equal("a,b", UserInput.RemoveLastCharacter("a,b", ","));
             Assert.Equal("he", UserInput.Left("he", 5));
@@ -153,6 +169,18 @@ namespace Kotor.Tests
             Assert.Equal(Environment.Version.ToString(3), (string)assemblies.Attribute("dotnetversion"));
             Assert.Contains(assemblies.Elements("assembly"), a => (string)a.Attribute("name") == "Telnetix.Lib" && (string)a.Attribute("version") == "1.0.0.0");
             Assert.DoesNotContain(assemblies.Elements("assembly"), a => ((string)a.Attribute("name")).StartsWith("System") || (string)a.Attribute("name") == "mscorlib");
+        }
+
+        [Fact]
+        public void AssemblyLocationIsUnescaped()
+        {
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Fixture.NewFolder(), "with space")).FullName, "Telnetix.Lib.dll");
+            File.Copy(typeof(RuntimeEnvironment).Assembly.Location, file);
+
+            string location = Fixture.WithConfiguration(c => { }, file, () => Fixture.Result((string)System.Reflection.Assembly.LoadFile(Fixture.Input)
+                .GetType("Telnetix.Lib.RuntimeEnvironment").GetProperty("AssemblyLocation").GetValue(null)));
+
+            Assert.EndsWith("with space/Telnetix.Lib.dll", location);
         }
 
         [Fact]

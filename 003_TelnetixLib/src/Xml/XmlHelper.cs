@@ -29,7 +29,9 @@ namespace Telnetix.Lib.Xml
         //ensure things entered by people on ipads are still processed well
         public static string PostTransformFixes(string text)
         {
-            text = text.Replace("&amp;#233;", "&#233;");
+            // Every character that FixCharacters encodes, 128 to 254, gets its entity back.
+            for (int i = 128; i < 255; i++)
+                text = text.Replace("&amp;#" + i + ";", "&#" + i + ";");
             return text;
         }
 
@@ -81,16 +83,17 @@ namespace Telnetix.Lib.Xml
             string result = string.Empty;
             try
             {
-                // The document passed in is reloaded with the fixed characters, so the caller's
-                // XmlDocument is changed.
-                xData.LoadXml(FixCharacters(xData.OuterXml));
+                // The fixed characters go into a new document, so the caller's XmlDocument is left
+                // as it was.
+                XmlDocument fixedData = new XmlDocument();
+                fixedData.LoadXml(FixCharacters(xData.OuterXml));
+                xData = fixedData;
                 var xslt = new XslCompiledTransform();
                 xslt.Load(xsltFile);
                 MemoryStream memStreamObj = new MemoryStream();
                 xslt.Transform(xData, null, memStreamObj);
-                // Output is read back as ASCII, so any non-ASCII bytes from the transform become
-                // "?".
-                StreamReader memreaderObj = new StreamReader(memStreamObj, Encoding.ASCII);
+                // Output is read back as UTF-8, the transform's default encoding.
+                StreamReader memreaderObj = new StreamReader(memStreamObj, Encoding.UTF8);
                 memreaderObj.BaseStream.Seek(0, SeekOrigin.Begin);
                 result = memreaderObj.ReadToEnd();
                 memreaderObj.Close();
@@ -150,7 +153,7 @@ namespace Telnetix.Lib.Xml
                 MemoryStream memStreamObj = new MemoryStream();
                 xslt_transform.Transform(xData, null, memStreamObj);
 
-                StreamReader memreaderObj = new StreamReader(memStreamObj, Encoding.ASCII);
+                StreamReader memreaderObj = new StreamReader(memStreamObj, Encoding.UTF8);
                 memreaderObj.BaseStream.Seek(0, SeekOrigin.Begin);
                 _sOutput = memreaderObj.ReadToEnd();
                 memreaderObj.Close();
