@@ -124,7 +124,7 @@ namespace Telnetix.Lib {
 		}
 
 		private string BuildText() {
-			string rts = string.Empty;
+			string result = string.Empty;
 			System.Text.StringBuilder sb;
 			try {
 				sb = new System.Text.StringBuilder();
@@ -140,7 +140,7 @@ namespace Telnetix.Lib {
 				sb.AppendLine("Extra: " + ExtraInformation);
 				sb.AppendLine("Source: " + Source);
 				sb.AppendLine("StackTrace:" + StackTrace);
-				rts = sb.ToString();
+				result = sb.ToString();
 			} catch (Exception ex) {
 				//fall back to a minimal report about the failure itself
 				sb = new System.Text.StringBuilder();
@@ -163,13 +163,13 @@ namespace Telnetix.Lib {
 				sb.AppendLine("Message: " + XmlHelper.FixString(Message));
 				sb.AppendLine("Source: Telnetix.Lib.Exceptions");
 				sb.AppendLine("StackTrace:" + ex.StackTrace);
-				rts = sb.ToString();
+				result = sb.ToString();
 			}
-			return rts;
+			return result;
 		}
 
 		private string BuildXml() {
-			string rts = string.Empty;
+			string result = string.Empty;
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			System.Text.StringBuilder sb1;
 			try {
@@ -192,7 +192,7 @@ namespace Telnetix.Lib {
 				// gathering it swaps the whole report for the fallback.
 				sb.Append(RuntimeEnvironment.AssembliesXML());
 				sb.Append("</error>" + Environment.NewLine);
-				rts = sb.ToString();
+				result = sb.ToString();
 			} catch (Exception ex) {
 				sb1 = new System.Text.StringBuilder();
 				sb1.Append("<error appname=\"" + Config.AppName + "\" > " + Environment.NewLine);
@@ -208,9 +208,9 @@ namespace Telnetix.Lib {
 				sb1.Append("<source>Telnetix.Lib.Exceptions</source>" + Environment.NewLine);
 				sb1.Append("<stacktrace><![CDATA[" + XmlHelper.FixString(ex.StackTrace) + "]]></stacktrace>" + Environment.NewLine);
 				sb1.Append("</error>");
-				rts = sb1.ToString();
+				result = sb1.ToString();
 			}
-			return rts;
+			return result;
 		}
 	}
 

@@ -204,10 +204,10 @@ namespace Telnetix.Lib
 			}
 
 			//if no support email address, errors will not be sent
-			string setter = Config.SupportEmail;
+			string supportEmail = Config.SupportEmail;
 			// With no support address configured nothing is sent and an empty string is returned,
 			// which counts as success.
-			if (!String.IsNullOrEmpty(setter))
+			if (!String.IsNullOrEmpty(supportEmail))
 			{
 				//If this is being called by the email component we do not want eternal errors
 				MailMessage msg = new MailMessage();
@@ -219,7 +219,7 @@ namespace Telnetix.Lib
 				msg.LogExceptions = false;
 
 				//This will be read from the Config.SupportEmail so you need to have put this address in config
-				msg.AddRecipient(setter, "");
+				msg.AddRecipient(supportEmail, "");
 				msg.Send();
                 return msg.Result;
 			}
@@ -310,9 +310,9 @@ namespace Telnetix.Lib
             {
                 try
                 {
-                    using (System.Diagnostics.EventLog l = new System.Diagnostics.EventLog("Application", ".", Config.EventLogSourceName))
+                    using (System.Diagnostics.EventLog eventLog = new System.Diagnostics.EventLog("Application", ".", Config.EventLogSourceName))
                     {
-                        l.WriteEntry(data, type, id);
+                        eventLog.WriteEntry(data, type, id);
                     }
                 }
                 catch

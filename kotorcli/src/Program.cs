@@ -47,20 +47,20 @@ namespace Telnetix.Kotor.Cli
                 }
                 else
                 {
-                    AssemblyMetaInfo amf = new AssemblyMetaInfo();
-                    HelpText help = new HelpText(amf.Title + " " + amf.Version.ToString());
-                    help.AddPreOptionsLine("A part of " + amf.Product);
-                    help.AddPreOptionsLine(amf.Copyright);
+                    AssemblyMetaInfo info = new AssemblyMetaInfo();
+                    HelpText help = new HelpText(info.Title + " " + info.Version.ToString());
+                    help.AddPreOptionsLine("A part of " + info.Product);
+                    help.AddPreOptionsLine(info.Copyright);
                     help.AddPreOptionsLine("");
                     HandleParsingErrorsInHelp(help);
                     // Adds a blank line after each option so the descriptions read as separate
                     // entries.
                     help.AdditionalNewLineAfterOption = true;
-                    help.AddPreOptionsLine("usage: " + amf.Name + ".exe -command [-a account] [-p password] [-w]");
+                    help.AddPreOptionsLine("usage: " + info.Name + ".exe -command [-a account] [-p password] [-w]");
                     // Builds the option list from the Option attributes on this class, so help
                     // text is changed in those attributes.
                     help.AddOptions(this);
-                    help.AddPostOptionsLine("Further settings are specified in " + amf.Name + ".exe.config");
+                    help.AddPostOptionsLine("Further settings are specified in " + info.Name + ".exe.config");
                     help.AddPostOptionsLine("");
                     this.HelpWasDisplayed = true;
                     return help;
@@ -206,15 +206,15 @@ namespace Telnetix.Kotor.Cli
                     }
 
 
-                    Creator cls=new Creator();
-                    cls.User = options.Account;
-                    cls.Password = options.Password;
+                    Creator creator=new Creator();
+                    creator.User = options.Account;
+                    creator.Password = options.Password;
                     // Sync always uses the account and password given on the command line.
-                    cls.UseSavedCredentials = false;
+                    creator.UseSavedCredentials = false;
                     // With -w the Creator is told to only report what it would change.
-                    cls.WhatIf = options.WhatIf;
-                    cls.Sync();
-                    Console.WriteLine(cls.Log);
+                    creator.WhatIf = options.WhatIf;
+                    creator.Sync();
+                    Console.WriteLine(creator.Log);
                     found_something = true;
                 }
                

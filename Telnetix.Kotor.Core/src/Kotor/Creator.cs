@@ -202,8 +202,8 @@ namespace Telnetix.Kotor
                 {
                     string taskresult = "Task created: ";
                     // use regex on name
-                    var tcQay = new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(task.Name) + "$");
-                    TaskCollection tc = tf.GetTasks(tcQay);
+                    var nameRegex = new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(task.Name) + "$");
+                    TaskCollection tc = tf.GetTasks(nameRegex);
                     if (tc.Count > 0)
                     {
                         // With replacing on, the old task is deleted just before registering

@@ -25,7 +25,7 @@ namespace Telnetix.Kotor {
         /// </summary>
         public static bool IsOsWithAdminRequiredButNoAdminUser { get { if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 0) if (IsAdmin) return false; else return true; else return false; } }
         public static DateTime FirstSupportedDate { get { return new DateTime(1993, 1, 1); } }
-        public static bool IsAdmin { get { WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent()); return pricipal.IsInRole(WindowsBuiltInRole.Administrator); } }
+        public static bool IsAdmin { get { WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent()); return principal.IsInRole(WindowsBuiltInRole.Administrator); } }
         public static DataTable Hosts() {
             using (var context = GetContext()) {
                 var query = context.ScheduledTasks.Select(a => new { Host = a.MachineName }).Distinct().OrderBy(a => a.Host);

@@ -52,8 +52,8 @@ namespace Telnetix.Kotor
                     // this might be complicated to allow root tasks to be included, so you might just set ImportRootTasks to false
                     if (ImportRootTasks)
                     {
-                        int st = ImportTasksInFolder(rf, "\\");
-                        _log.AppendLine("imported " + st + " tasks from \\");
+                        int count = ImportTasksInFolder(rf, "\\");
+                        _log.AppendLine("imported " + count + " tasks from \\");
                     }
                     ProcessFolder(rf, "", TopLevelFolderFilter);
                 }
@@ -98,10 +98,10 @@ namespace Telnetix.Kotor
         }
         /// <summary>
         /// Imports each subfolder of folder whose name matches filter, then recurses into it with
-        /// an empty filter. Matching ignores case and need not cover the whole name. path1 is the
-        /// parent path: for folder Foo holding Bar, the paths become \Foo and then \Foo\Bar.
+        /// an empty filter. Matching ignores case and need not cover the whole name. parentPath is
+        /// the path of folder: for folder Foo holding Bar, the paths become \Foo and then \Foo\Bar.
         /// </summary>
-        void ProcessFolder(TaskFolder folder, string path1, string filter)
+        void ProcessFolder(TaskFolder folder, string parentPath, string filter)
         {
             foreach (TaskFolder sf in folder.SubFolders)
             {
@@ -109,12 +109,12 @@ namespace Telnetix.Kotor
                 if (filter != "" && !Regex.IsMatch(sf.Name, filter, RegexOptions.IgnoreCase))
                     continue;
 
-                string path2 = @"\" + sf.Name;
+                string segment = @"\" + sf.Name;
                 // import tasks in folder
-                int st = ImportTasksInFolder(sf, path1 + path2);
-                _log.AppendLine("imported " + st + " tasks from " + path1 + path2);
+                int count = ImportTasksInFolder(sf, parentPath + segment);
+                _log.AppendLine("imported " + count + " tasks from " + parentPath + segment);
                 // execute recursion
-                ProcessFolder(sf, path1 + path2, "");
+                ProcessFolder(sf, parentPath + segment, "");
             }
 
         }
@@ -148,40 +148,40 @@ namespace Telnetix.Kotor
                 int i = 0;
                 foreach (Task task in folder.Tasks)
                 {
-                    ScheduledTask dt = new ScheduledTask();
-                    dt.MachineName = RuntimeEnvironment.ServerName;
-                    dt.Name = task.Name;
+                    ScheduledTask row = new ScheduledTask();
+                    row.MachineName = RuntimeEnvironment.ServerName;
+                    row.Name = task.Name;
                     // Only the Disabled state counts as inactive; any other state is stored as active.
                     if (task.State == TaskState.Disabled)
                     {
-                        dt.IsActive = false;
+                        row.IsActive = false;
                     }
                     else
                     {
-                        dt.IsActive = true;
+                        row.IsActive = true;
                     }
-                    dt.Path = path;
+                    row.Path = path;
                     // dates before the first supported date are stored as the first supported date
                     if (task.LastRunTime < Helpers.FirstSupportedDate)
                     {
-                        dt.LastRunTime = Helpers.FirstSupportedDate;
+                        row.LastRunTime = Helpers.FirstSupportedDate;
                     }
                     else
                     {
-                        dt.LastRunTime = task.LastRunTime;
+                        row.LastRunTime = task.LastRunTime;
                     }
-                    dt.LastTaskResult = task.LastTaskResult;
+                    row.LastTaskResult = task.LastTaskResult;
 
-                    dt.Xml = task.Xml;
+                    row.Xml = task.Xml;
                     // Values missing from the XML come back as empty strings, which the non-nullable
                     // string properties accept where null would be rejected.
-                    dt.ExecutingUser = GetExecutingUser(dt.Xml);
-                    dt.ExecCommand = GetNodeValue(dt.Xml, "Command");
-                    dt.ExecArgument = GetNodeValue(dt.Xml, "Arguments");
-                    dt.Password = "";
-                    dt.Crud = 0;
+                    row.ExecutingUser = GetExecutingUser(row.Xml);
+                    row.ExecCommand = GetNodeValue(row.Xml, "Command");
+                    row.ExecArgument = GetNodeValue(row.Xml, "Arguments");
+                    row.Password = "";
+                    row.Crud = 0;
                     // save Data
-                    c.ScheduledTasks.AddObject(dt);
+                    c.ScheduledTasks.AddObject(row);
                     c.SaveChanges();
                     // counter
                     i++;

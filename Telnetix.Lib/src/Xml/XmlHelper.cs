@@ -125,13 +125,13 @@ namespace Telnetix.Lib.Xml
 
         public static string TransformXML(string sData, string xslt)
         {
-            string _sOutput = "";
+            string result = "";
 
             // An empty stylesheet returns the input unchanged, without any character fixes.
             if (xslt == "")
             {
-                _sOutput = sData;
-                return _sOutput;
+                result = sData;
+                return result;
             }
 
             try
@@ -155,15 +155,15 @@ namespace Telnetix.Lib.Xml
 
                 StreamReader memreaderObj = new StreamReader(memStreamObj, Encoding.UTF8);
                 memreaderObj.BaseStream.Seek(0, SeekOrigin.Begin);
-                _sOutput = memreaderObj.ReadToEnd();
+                result = memreaderObj.ReadToEnd();
                 memreaderObj.Close();
                 memStreamObj.Close();
                 memreaderObj = null;
                 memStreamObj = null;
 
                 //remove xml header
-                _sOutput = System.Text.RegularExpressions.Regex.Replace(_sOutput, @"<\?xml[^>]+>", "");
-                _sOutput = PostTransformFixes(_sOutput);
+                result = System.Text.RegularExpressions.Regex.Replace(result, @"<\?xml[^>]+>", "");
+                result = PostTransformFixes(result);
             }
             catch (Exception ex)
             {
@@ -172,7 +172,7 @@ namespace Telnetix.Lib.Xml
                 Exceptions.Log(ex, "The input data is in debug_TransformXMLException2.*");
                 throw;
             }
-            return _sOutput;
+            return result;
         }
 
         public static string AddXslHeader(string xslt)
