@@ -80,13 +80,10 @@ namespace Telnetix.Lib {
 
 		internal string RequestData(string separator) {
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
-			string k = null;
-			foreach (string k_loopVariable in _queryStringData.Keys) {
-				k = k_loopVariable;
+			foreach (string k in _queryStringData.Keys) {
 				sb.Append(k + " = " + _queryStringData[k] + separator);
 			}
-			foreach (string k_loopVariable in _formData.Keys) {
-				k = k_loopVariable;
+			foreach (string k in _formData.Keys) {
 				// Only the form field "txtPassword" is masked; any other sensitive field is
 				// written as it stands.
 				if (k == "txtPassword") {

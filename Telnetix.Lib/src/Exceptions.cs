@@ -367,7 +367,7 @@ namespace Telnetix.Lib
 			string profilePath = Config.LogsFolder;
 			if (profilePath != "")
 			{
-				string result = IOHelper.WriteXMLLogFile("profilelog", xml, "profile", "1.0");
+				IOHelper.WriteXMLLogFile("profilelog", xml, "profile", "1.0");
 			}
 		}
 

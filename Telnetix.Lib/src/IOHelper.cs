@@ -41,9 +41,8 @@ namespace Telnetix.Lib {
 					f = f.Substring(0, maxLength - x.Length);
 					aName = f + x;
 				}
-			} catch (Exception e) {
-				System.IO.PathTooLongException t = new System.IO.PathTooLongException("file name too long, 255 characters only");
-				throw t;
+			} catch (Exception) {
+				throw new System.IO.PathTooLongException("file name too long, 255 characters only");
 			}
 			return aName;
 		}
@@ -218,16 +217,14 @@ namespace Telnetix.Lib {
 			// A tilde in the base path would be substituted again, so it is rejected before
 			// anything else.
 			if (basePath.IndexOf("~") > -1) {
-				System.IO.IOException ioe = new System.IO.IOException("no tilde allowed in base path");
-				throw ioe;
+				throw new System.IO.IOException("no tilde allowed in base path");
 			}
 
 			// "~" or ".." in the path needs a base to resolve against, so an empty base is
 			// refused.
 			if (System.Text.RegularExpressions.Regex.IsMatch(rp, @"~|(\.\.)")) {
 				if (basePath == "") {
-					System.IO.IOException ioe1 = new System.IO.IOException("Meta character specified, but no basepath specified.");
-					throw ioe1;
+					throw new System.IO.IOException("Meta character specified, but no basepath specified.");
 				}
 			}
 

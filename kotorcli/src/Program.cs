@@ -164,7 +164,7 @@ namespace Telnetix.Kotor.Cli
                 var commandLineParser = new CommandLine.Parser(settings);
                 // The parse result is not checked; commands run on whatever flags were set, and
                 // with none set the help is printed.
-                var success = commandLineParser.ParseArguments(args, options);
+                commandLineParser.ParseArguments(args, options);
 
                 if (options.Import)
                 {

@@ -63,7 +63,7 @@ namespace Telnetix.Lib.Xml
             text = text.Replace(space[1], space[0]);
 
             //Next, deal with strict conformance to XML valid text
-            for (byte i = 128; i < (byte)255; i++)
+            for (byte i = 128; i < 255; i++)
             {
                 text = text.Replace(Convert.ToString((char)i), "&amp;#" + i.ToString() + ";");
             }
@@ -98,17 +98,14 @@ namespace Telnetix.Lib.Xml
                 result = memreaderObj.ReadToEnd();
                 memreaderObj.Close();
                 memStreamObj.Close();
-                memreaderObj = null;
-                memStreamObj = null;
                 // Strips the XML declaration that the transform emits.
                 result = Regex.Replace(result, @"<\?xml[^>]+>", "");
                 result = PostTransformFixes(result);
             }
             catch (System.Text.EncoderFallbackException ex)
             {
-                string commonName = "XSLT file: " + xsltFile + " The Xml is in debug_TransformXMLException.xml";
                 IOHelper.SaveDebugTextFile("TransformXMLException.xml", xData.OuterXml);
-                Exceptions.Log(ex, commonName);
+                Exceptions.Log(ex, "XSLT file: " + xsltFile + " The Xml is in debug_TransformXMLException.xml");
                 throw;
             }
             catch (Exception ex)
@@ -158,8 +155,6 @@ namespace Telnetix.Lib.Xml
                 result = memreaderObj.ReadToEnd();
                 memreaderObj.Close();
                 memStreamObj.Close();
-                memreaderObj = null;
-                memStreamObj = null;
 
                 //remove xml header
                 result = System.Text.RegularExpressions.Regex.Replace(result, @"<\?xml[^>]+>", "");
