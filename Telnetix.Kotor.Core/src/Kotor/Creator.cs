@@ -92,8 +92,8 @@ namespace Telnetix.Kotor
                 {
                     // Crud 1 means create and 8 means delete; any other positive value is counted in
                     // the log line above but gets no action and stays pending.
-                    if (task.Crud == 1) CreateOneTask(task, task.OurId);
-                    if (task.Crud == 8) DeleteOneTask(task, task.OurId);
+                    if (task.Crud == (int)Helpers.Crud.Create) CreateOneTask(task, task.OurId);
+                    if (task.Crud == (int)Helpers.Crud.Delete) DeleteOneTask(task, task.OurId);
                 }
             }
         }

@@ -14,7 +14,7 @@ namespace Telnetix.Kotor {
         public static string AllHostsToken { get { return " --- All ---"; } }
         public static List<Operation> GetOperations() {
             // Codes match the Crud flags, so None is 0, Add is 1 and Delete is 8.
-            return new List<Operation>() { new Operation() { Code = 0, Caption = "None" }, new Operation() { Code = 1, Caption = "Add" }, new Operation() { Code = 8, Caption = "Delete" } };
+            return new List<Operation>() { new Operation() { Code = (int)Crud.None, Caption = "None" }, new Operation() { Code = (int)Crud.Create, Caption = "Add" }, new Operation() { Code = (int)Crud.Delete, Caption = "Delete" } };
         }
         [Flags]
         public enum Crud { None=0, Create=1, Delete=8 }
