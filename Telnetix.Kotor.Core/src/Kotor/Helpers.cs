@@ -122,7 +122,7 @@ namespace Telnetix.Kotor {
                 using (ServiceController serviceController = new ServiceController("Schedule")) {
                     // Any state besides Running, including StartPending or Paused, counts as not
                     // running.
-                    return (serviceController.Status == ServiceControllerStatus.Running) ? true : false;
+                    return serviceController.Status == ServiceControllerStatus.Running;
                 }
             }
         }
