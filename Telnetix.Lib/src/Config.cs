@@ -322,8 +322,8 @@ namespace Telnetix.Lib
 
         private static string GetMachineConnectionString(string name)
         {
-            System.Configuration.Configuration rootWebConfig = System.Configuration.ConfigurationManager.OpenMachineConfiguration();
-            System.Configuration.ConnectionStringsSection section = rootWebConfig.ConnectionStrings;
+            System.Configuration.Configuration machineConfig = System.Configuration.ConfigurationManager.OpenMachineConfiguration();
+            System.Configuration.ConnectionStringsSection section = machineConfig.ConnectionStrings;
             ConnectionStringSettingsCollection settings = section.ConnectionStrings;
             if (settings == null)
                 return "";
