@@ -102,12 +102,6 @@ namespace Telnetix.Lib.Xml
                 result = Regex.Replace(result, @"<\?xml[^>]+>", "");
                 result = PostTransformFixes(result);
             }
-            catch (System.Text.EncoderFallbackException ex)
-            {
-                IOHelper.SaveDebugTextFile("TransformXMLException.xml", xData.OuterXml);
-                Exceptions.Log(ex, "XSLT file: " + xsltFile + " The Xml is in debug_TransformXMLException.xml");
-                throw;
-            }
             catch (Exception ex)
             {
                 IOHelper.SaveDebugTextFile("TransformXMLException.xml", xData.OuterXml);
